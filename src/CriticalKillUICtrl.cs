@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class CriticalKillUICtrl : MonoBehaviour {
+
+    public IntUnityEvent onEndEvent = new IntUnityEvent();
+
+    public void OnAnimEnd()
+    {
+        onEndEvent.Invoke(gameObject.GetInstanceID());
+    }
+}

@@ -1,0 +1,47 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+
+public class EscapeMgr : MonoSingleton<EscapeMgr> {
+    List<EscapeBehaviour> stack = new List<EscapeBehaviour>();
+    [SerializeField, ReadOnly]
+    bool acceptEscape = true;
+
+    public int StackCount {
+        get {
+            // A behaviour destroyed without being disabled first must not keep the stack busy.
+            stack.RemoveAll(beh => beh == null);
+            return stack.Count;
+        }
+    }
+
+    public bool AcceptEscape {
+        get { return acceptEscape; }
+        set { acceptEscape = value; }
+    }
+
+    public void Push(EscapeBehaviour beh) {
+        if (!stack.Contains(beh)) {
+            stack.Add(beh);
+        }
+    }
+
+    public void Remove(EscapeBehaviour beh) {
+        stack.Remove(beh);
+    }
+
+    public IEnumerator IgnoreEscape(float seconds) {
+        acceptEscape = false;
+        float end = Time.realtimeSinceStartup + seconds;
+        while (Time.realtimeSinceStartup < end) {
+            yield return null;
+        }
+        acceptEscape = true;
+    }
+
+    void Update() {
+        if (acceptEscape && Input.GetKeyDown(KeyCode.Escape) && StackCount > 0) {
+            stack[stack.Count - 1].onEscape.Invoke();
+        }
+    }
+}

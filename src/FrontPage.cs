@@ -1,0 +1,20 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public class FrontPage : MonoSingleton<FrontPage> {
+    public Dictionary<string, WeaponData> allWeapons = new Dictionary<string, WeaponData>();
+
+    void Awake() {
+        InitialProxy.Instance.Initial();
+        allWeapons = WeaponMgr.BuildWeapons();
+    }
+
+    public void OnUnlockWeapon(string weapon) {
+        WeaponData data;
+        if (allWeapons.TryGetValue(weapon, out data)) {
+            data.unlock = true;
+        } else {
+            Log.W("OnUnlockWeapon error: " + weapon);
+        }
+    }
+}

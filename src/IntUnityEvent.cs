@@ -1,0 +1,5 @@
+using UnityEngine.Events;
+
+[System.Serializable]
+public class IntUnityEvent : UnityEvent<int> {
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class LangSpriteCtrl : MonoBehaviour {
+
+    public string langKey = string.Empty;
+
+    public void SetSprite(Sprite sprite)
+    {
+        GetComponent<SpriteRenderer>().sprite = sprite;
+    }
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class MonsterMgr : MonoBehaviour {
+    public int NowWave { get; set; }
+}

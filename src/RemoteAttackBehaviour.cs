@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class RemoteAttackBehaviour : MonoBehaviour {
+    public IntUnityEvent onBehEnd = new IntUnityEvent();
+
+    public void OnAttackEnd() {
+        onBehEnd.Invoke(gameObject.GetInstanceID());
+    }
+}

@@ -1,0 +1,6 @@
+[System.Serializable]
+public class StageHistory {
+    public int score;
+    public int star;
+    public bool locked = true;
+}

@@ -1,0 +1,31 @@
+// Stand-in for the Unity engine (not Unity's code): UnityEvent and its listeners.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events;
+
+public delegate void UnityAction();
+public delegate void UnityAction<T0>(T0 arg0);
+
+public abstract class UnityEventBase {
+    internal readonly List<Delegate> calls = new();
+    public void RemoveAllListeners() => calls.Clear();
+}
+
+[Serializable]
+public class UnityEvent : UnityEventBase {
+    public void AddListener(UnityAction call) => calls.Add(call);
+    public void RemoveListener(UnityAction call) => calls.RemoveAll(call.Equals);
+    public void Invoke() {
+        foreach (UnityAction call in calls.ToArray()) call();
+    }
+}
+
+[Serializable]
+public class UnityEvent<T0> : UnityEventBase {
+    public void AddListener(UnityAction<T0> call) => calls.Add(call);
+    public void RemoveListener(UnityAction<T0> call) => calls.RemoveAll(call.Equals);
+    public void Invoke(T0 arg0) {
+        foreach (UnityAction<T0> call in calls.ToArray()) call(arg0);
+    }
+}
