@@ -126,9 +126,10 @@ public static class Scenes {
     }
 
     static void BuildGame() {
-        InGameMgr mgr = Make("InGameMgr").AddComponent<InGameMgr>();
+        // LangMgr starts first, so a new save's language is chosen before the menus show it.
         LangMgr langMgr = MakeLangMgr();
         GameObject ui = MakeUI();
+        InGameMgr mgr = Make("InGameMgr").AddComponent<InGameMgr>();
         Label("StageLabel", ui, "ui_stage");
         Label("ScoreLabel", ui, "ui_score");
 

@@ -7,6 +7,8 @@ public class FrontPage : MonoSingleton<FrontPage> {
     void Awake() {
         InitialProxy.Instance.Initial();
         allWeapons = WeaponMgr.BuildWeapons();
+        // Leaving the game scene turns the store's listener off; the coin rows here need it.
+        IABManager.Instance.enabled = true;
     }
 
     public void OnUnlockWeapon(string weapon) {

@@ -233,6 +233,13 @@ public class InGameMgr : MonoSingleton<InGameMgr>
         adMgr.onInterstitialFailedToLoad.RemoveListener(OnInterstitialClosed);
     }
 
+    void OnDestroy()
+    {
+        // GameData outlives the scene, so its coin event must not keep calling this manager.
+        if (this.gdata != null)
+            this.gdata.GameCoinChanged.RemoveListener(UpdateCoinUI);
+    }
+
     // Use this for initialization
     void Start()
     {
