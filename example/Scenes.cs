@@ -274,10 +274,10 @@ public static class Scenes {
         Label("ShopTitle", ui, "ui_shop");
         ShopCtrl shop = Add<ShopCtrl>("Shop", ui);
         Set(shop, "messageText", Label("Message", shop.gameObject));
-        foreach (string weapon in GlobalConfigTable("Configs/weapon")) {
+        foreach (string weapon in FirstColumn("Configs/weapon")) {
             AmmoRow(weapon, shop.gameObject);
         }
-        foreach (string pack in GlobalConfigTable("Configs/iab")) {
+        foreach (string pack in FirstColumn("Configs/iab")) {
             ShopCoinItemCtrl row = Add<ShopCoinItemCtrl>(pack, shop.gameObject);
             GameObject go = row.gameObject;
             Set(row, "coinIconUI", Add<Image>("Icon", go), "coinNumberUI", Label("Coin", go), "realMoneyUI", Label("Money", go),
@@ -302,7 +302,7 @@ public static class Scenes {
         }
     }
 
-    static IEnumerable<string> GlobalConfigTable(string path) {
+    static IEnumerable<string> FirstColumn(string path) {
         string[] header;
         foreach (Dictionary<string, string> row in GlobalConfig.ReadTable(path, out header)) {
             yield return row[header[0]];
