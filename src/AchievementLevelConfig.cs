@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 [System.Serializable]
-public class AchievementLevelConfig : IConfig {
+public class AchievementLevelConfig {
     [SerializeField, ReadOnly]
     int conditionVal;
     public int ConditionVal {

@@ -18,11 +18,7 @@ namespace Brivavan {
         }
 
         public T GetToUse<T>(bool active) where T : Component {
-            GameObject go = null;
-            // Copies destroyed while waiting count as null and are dropped.
-            while (go == null && freeObjs.Count > 0) {
-                go = freeObjs.Pop();
-            }
+            GameObject go = freeObjs.Count > 0 ? freeObjs.Pop() : null;
             if (go == null) {
                 Object copy = Object.Instantiate(prefab);
                 go = copy as GameObject;

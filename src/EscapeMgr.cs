@@ -8,11 +8,7 @@ public class EscapeMgr : MonoSingleton<EscapeMgr> {
     bool acceptEscape = true;
 
     public int StackCount {
-        get {
-            // A behaviour destroyed without being disabled first must not keep the stack busy.
-            stack.RemoveAll(beh => beh == null);
-            return stack.Count;
-        }
+        get { return stack.Count; }
     }
 
     public bool AcceptEscape {

@@ -7,9 +7,6 @@ using UnityEngine;
 public class GlobalConfig : MonoSingleton<GlobalConfig> {
     const string configPath = "Configs/";
 
-    bool initialised = false;
-    bool initialResult = false;
-
     Dictionary<string, MonsterConfig> monsters = new Dictionary<string, MonsterConfig>();
     Dictionary<string, WeaponConfig> weapons = new Dictionary<string, WeaponConfig>();
     Dictionary<string, UpgradeConfig> upgrades = new Dictionary<string, UpgradeConfig>();
@@ -23,19 +20,15 @@ public class GlobalConfig : MonoSingleton<GlobalConfig> {
 
     /// <summary>
     /// Reads every table even after one fails, and returns false if any was missing or had a bad
-    /// header. Later calls return the first result without reading again.
+    /// header.
     /// </summary>
     public override bool Initial() {
-        if (initialised == false) {
-            initialised = true;
-            initialResult = ReadConfigs<MonsterConfig>("monster", c => monsters[c.Name] = c)
-                & ReadConfigs<WeaponConfig>("weapon", c => weapons[c.Name] = c)
-                & ReadConfigs<UpgradeConfig>("upgrade", c => upgrades[c.Name] = c)
-                & ReadConfigs<AchievementConfig>("achievement", AddAchieveLevel)
-                & ReadConfigs<PopGroupConfig>("popgroup", c => popGroups[c.Name] = c)
-                & ReadConfigs<StageConfig>("stage", c => stages[(c.Mode, c.Stage)] = c);
-        }
-        return initialResult;
+        return ReadConfigs<MonsterConfig>("monster", c => monsters[c.Name] = c)
+            & ReadConfigs<WeaponConfig>("weapon", c => weapons[c.Name] = c)
+            & ReadConfigs<UpgradeConfig>("upgrade", c => upgrades[c.Name] = c)
+            & ReadConfigs<AchievementConfig>("achievement", AddAchieveLevel)
+            & ReadConfigs<PopGroupConfig>("popgroup", c => popGroups[c.Name] = c)
+            & ReadConfigs<StageConfig>("stage", c => stages[(c.Mode, c.Stage)] = c);
     }
 
     void AddAchieveLevel(AchievementConfig cfg) {

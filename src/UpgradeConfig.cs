@@ -24,21 +24,15 @@ public class UpgradeConfig : IConfig {
 
     /// <summary>
     /// abilityWithCost holds entries split by ';', each val_cost: "100_0;120_200" gives level 1
-    /// val 100 for free and level 2 val 120 for 200 coins.
+    /// val 100 and level 2 val 120.
     /// </summary>
     public bool SetConfig(Dictionary<string, string> d) {
         name = Common.StringParse(d["name"], string.Empty);
         if (name.Length > 0) {
             abilityWithCostList = new List<AbilityWithCost>();
             foreach (string entry in Common.StringParse(d["abilityWithCost"], string.Empty).Split(';')) {
-                string[] parts = entry.Split('_');
-                if (parts.Length >= 2) {
-                    abilityWithCostList.Add(new AbilityWithCost {
-                        val = Common.FloatParse(parts[0]),
-                        cost = Common.IntParse(parts[1])
-                    });
-                } else if (entry.Trim().Length > 0) {
-                    Log.W("upgrade entry load error, ignore this one. " + entry);
+                if (entry.Trim().Length > 0) {
+                    abilityWithCostList.Add(new AbilityWithCost { val = Common.FloatParse(entry.Split('_')[0]) });
                 }
             }
             return true;
@@ -50,5 +44,4 @@ public class UpgradeConfig : IConfig {
 [System.Serializable]
 public class AbilityWithCost {
     public float val;
-    public int cost;
 }

@@ -34,14 +34,12 @@ public class ScriptableObject : Object {
 public class SpriteRenderer : Component {
     public Sprite sprite;
     public int sortingOrder;
-    public Color color = Color.white;
 }
 
 public class Animator : Behaviour {
     readonly Dictionary<string, int> ints = new();
     readonly Dictionary<string, bool> bools = new();
     public void SetTrigger(string name) => bools[name] = true;
-    public void ResetTrigger(string name) => bools[name] = false;
     public void SetInteger(string name, int value) => ints[name] = value;
     public int GetInteger(string name) => ints.TryGetValue(name, out int v) ? v : 0;
     public void SetBool(string name, bool value) => bools[name] = value;
@@ -98,8 +96,7 @@ public static class Resources {
                 ".csv" or ".json" or ".txt" => new TextAsset(File.ReadAllText(file)),
                 ".prefab" => Prefab(file, name),
                 ".controller" => new RuntimeAnimatorController(),
-                ".wav" or ".ogg" or ".mp3" => new AudioClip(),
-                ".png" => new Sprite(),
+                ".wav" => new AudioClip(),
                 _ => new Object()
             };
         if (asset is null) return null;
@@ -135,7 +132,6 @@ public static class Resources {
 public static class PlayerPrefs {
     class Store {
         public Dictionary<string, int> ints = new();
-        public Dictionary<string, float> floats = new();
         public Dictionary<string, string> strings = new();
     }
     static Store data;
@@ -144,13 +140,10 @@ public static class PlayerPrefs {
     internal static void Drop() => data = null;
 
     public static int GetInt(string key, int defaultValue = 0) => D.ints.TryGetValue(key, out int v) ? v : defaultValue;
-    public static float GetFloat(string key, float defaultValue = 0) => D.floats.TryGetValue(key, out float v) ? v : defaultValue;
     public static string GetString(string key, string defaultValue = "") => D.strings.TryGetValue(key, out string v) ? v : defaultValue;
     public static void SetInt(string key, int value) { DeleteKey(key); D.ints[key] = value; }
-    public static void SetFloat(string key, float value) { DeleteKey(key); D.floats[key] = value; }
     public static void SetString(string key, string value) { DeleteKey(key); D.strings[key] = value; }
-    public static bool HasKey(string key) => D.ints.ContainsKey(key) || D.floats.ContainsKey(key) || D.strings.ContainsKey(key);
-    public static void DeleteKey(string key) { D.ints.Remove(key); D.floats.Remove(key); D.strings.Remove(key); }
+    static void DeleteKey(string key) { D.ints.Remove(key); D.strings.Remove(key); }
     public static void DeleteAll() {
         data = new Store();
         if (File.Exists(FilePath)) File.Delete(FilePath);

@@ -15,7 +15,6 @@ public static class EngineHost {
 
     public static SystemLanguage SystemLanguage { get; set; } = SystemLanguage.English;
     public static int ScreenHeight { get; set; } = 1920;
-    public static int ScreenWidth { get; set; } = 1080;
     public static string PersistentDataPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "persistent");
 
     public static void RegisterScene(string name, Action build, Action loaded = null) =>
@@ -59,11 +58,11 @@ public static class EngineHost {
         PlayerPrefs.Drop();
         Time.now = Time.real = 0;
         Time.timeScale = 1;
-        Time.deltaTime = Time.unscaledDeltaTime = 1 / 60f;
+        Time.deltaTime = 1 / 60f;
         Application.loadedLevelName = "";
         Application.targetFrameRate = -1;
         SystemLanguage = SystemLanguage.English;
-        (ScreenHeight, ScreenWidth) = (1920, 1080);
+        ScreenHeight = 1920;
     }
 }
 
@@ -87,7 +86,6 @@ static class Engine {
         frame++;
         (keys, pressed) = (pressed, new());
         Time.real += Tick;
-        Time.unscaledDeltaTime = (float)Tick;
         Time.deltaTime = (float)(Tick * Time.timeScale);
         Time.now += Tick * Time.timeScale;
         all.RemoveAll(o => o.destroyed);

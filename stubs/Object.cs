@@ -27,7 +27,6 @@ public class Object {
     public override int GetHashCode() => id;
 
     public static Object Instantiate(Object original) => Engine.Clone(original, null, null);
-    public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, null);
     public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
         Engine.Clone(original, position, rotation);
     public static void Destroy(Object obj) => Engine.Destroy(new[] { obj });
@@ -163,8 +162,6 @@ public class Transform : Component {
         set => localPosition = parentT is null ? value : value - parentT.position;
     }
     public Transform parent { get => parentT; set => SetParent(value); }
-    public int childCount => children.Count;
-    public Transform GetChild(int index) => children[index];
 
     // Keeps the world position, as Unity's SetParent does by default.
     public void SetParent(Transform p) {

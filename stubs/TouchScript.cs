@@ -1,12 +1,8 @@
 // Stand-in for the TouchScript touch library, not the real thing: no touches arrive; it only keeps the list of active touches.
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace TouchScript {
-    public class TouchPoint {
-        public int Id;
-        public Vector2 Position;
-    }
+    public class TouchPoint { }
 
     public class TouchManager {
         public static TouchManager Instance { get; } = new TouchManager();

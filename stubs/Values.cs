@@ -6,8 +6,6 @@ namespace UnityEngine;
 public struct Vector2 {
     public float x, y;
     public Vector2(float x, float y) { this.x = x; this.y = y; }
-    public static Vector2 zero => new(0, 0);
-    public static Vector2 one => new(1, 1);
     public static implicit operator Vector3(Vector2 v) => new(v.x, v.y, 0);
     public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
     public static float Distance(Vector2 a, Vector2 b) => Vector3.Distance(a, b);
@@ -37,7 +35,6 @@ public struct Vector3 {
         float d = Distance(current, target);
         return d <= maxDistanceDelta || d == 0 ? target : current + (target - current) / d * maxDistanceDelta;
     }
-    public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 }
 
 public struct Quaternion {
@@ -51,8 +48,6 @@ public struct Color {
     public static Color white => new(1, 1, 1);
     public static Color black => new(0, 0, 0);
     public static Color red => new(1, 0, 0);
-    public static Color green => new(0, 1, 0);
-    public static Color clear => new(0, 0, 0, 0);
     public static bool operator ==(Color p, Color q) => p.r == q.r && p.g == q.g && p.b == q.b && p.a == q.a;
     public static bool operator !=(Color p, Color q) => !(p == q);
     public override bool Equals(object o) => o is Color c && this == c;
@@ -68,24 +63,16 @@ public struct LayerMask {
 public static class Mathf {
     public static int RoundToInt(float f) => (int)Math.Round(f);
     public static int FloorToInt(float f) => (int)Math.Floor(f);
-    public static int CeilToInt(float f) => (int)Math.Ceiling(f);
     public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
     public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
     public static float Clamp01(float v) => Clamp(v, 0f, 1f);
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-    public static int Min(int a, int b) => Math.Min(a, b);
-    public static float Min(float a, float b) => Math.Min(a, b);
-    public static int Max(int a, int b) => Math.Max(a, b);
-    public static float Max(float a, float b) => Math.Max(a, b);
-    public static int Abs(int v) => Math.Abs(v);
-    public static float Abs(float v) => Math.Abs(v);
 }
 
 public static class Random {
     static int s;
     static System.Random rng = new System.Random();
     public static int seed { get => s; set { s = value; rng = new System.Random(value); } }
-    public static float value => (float)rng.NextDouble();
     public static int Range(int min, int max) => min < max ? rng.Next(min, max) : min;
     public static float Range(float min, float max) => min + (max - min) * (float)rng.NextDouble();
 }
@@ -105,7 +92,6 @@ public static class Time {
     public static float time => (float)now;
     public static float timeScale { get; set; } = 1;
     public static float deltaTime { get; internal set; } = 1 / 60f;
-    public static float unscaledDeltaTime { get; internal set; } = 1 / 60f;
     public static float realtimeSinceStartup => (float)real;
 }
 
@@ -115,7 +101,6 @@ public static class Input {
 
 public static class Screen {
     public static int height => EngineHost.ScreenHeight;
-    public static int width => EngineHost.ScreenWidth;
 }
 
 public static class Debug {

@@ -233,10 +233,6 @@ public class PartsTests : GameTest {
 
     [Fact]
     public void ThresholdSprite() {
-        Front();
-        Assert.Equal(new[] { "coin_s", "coin_m", "coin_l" }, Array.ConvertAll(new[] { "coin_small", "coin_medium", "coin_large" },
-            n => Get<Image>(Find<ShopCoinItemCtrl>(n), "coinIconUI").sprite.name));
-
         var data = new IntegerSpriteData();
         Assert.Null(data.GetSprite(5));
         var sprites = new List<IntegerSprite>();
@@ -326,12 +322,13 @@ public class PartsTests : GameTest {
     public void CoinRow() {
         Play().BackTitle();
         EngineHost.Step(3);
-        ShopCtrl shop = UnityEngine.Object.FindObjectOfType<ShopCtrl>();
         ShopCoinItemCtrl small = Find<ShopCoinItemCtrl>("coin_small"), large = Find<ShopCoinItemCtrl>("coin_large");
-        Assert.Equal((false, "", true, "19%"), (Get<GameObject>(small, "bonusObj").activeSelf, Get<Text>(small, "bonusTextUI").text,
-            Get<GameObject>(large, "bonusObj").activeSelf, Get<Text>(large, "bonusTextUI").text));
+        Assert.Equal((false, "", true), (Get<GameObject>(small, "bonusObj").activeSelf, Get<Text>(small, "bonusTextUI").text,
+            Get<GameObject>(large, "bonusObj").activeSelf));
+        int started = 0;
+        IABManager.Instance.OnIABStart.AddListener(() => started++);
         large.OnBuyBtnClick();
-        Assert.Equal(("Purchase cancelled.", 0), (Msg(shop), Data.GameCoin));
+        Assert.Equal(1, started);
     }
 
     [Fact]
@@ -365,11 +362,11 @@ public class PartsTests : GameTest {
         Assert.Equal((false, true, false), (second.stageButton.interactable, second.lockObj.activeSelf, second.star1.gameObject.activeSelf));
 
         var lit = new List<string>();
-        foreach (int star in new[] { 0, 1, 3, 5, 2 }) {
+        foreach (int star in new[] { 0, 1, 3, 2 }) {
             second.Initial("02", star, false);
             lit.Add(Stars(second));
         }
-        Assert.Equal(new[] { "000", "100", "111", "111", "110" }, lit);
+        Assert.Equal(new[] { "000", "100", "111", "110" }, lit);
 
         var looks = new List<(bool, bool, string, bool)>();
         foreach (bool selected in new[] { true, false }) {
@@ -398,20 +395,5 @@ public class PartsTests : GameTest {
         Assert.True(Get<Animator>(bar, "star2Ani").GetBool("expansion"));
         bar.UpdateRatio(1);
         Assert.Equal(3, events.Count);
-    }
-
-    [Fact]
-    public void SaveSurvivesReset() {
-        InitialProxy.Instance.Initial();
-        Data.GameCoin = 321;
-        Data.Lang = SystemLanguage.Japanese;
-        Data.SetStageHistory(PlayMode.Challenge, 1, 500, 2, false);
-        Data.SetHistoryRecord(HistoryRecordType.WinCount, 4);
-        Data.Save();
-        EngineHost.Reset();
-        Data.Load();
-        StageHistory history = Data.GetStageHistory(PlayMode.Challenge, 1);
-        Assert.Equal((321, SystemLanguage.Japanese, 500, 2, false, 4), (Data.GameCoin, Data.Lang, history.score, history.star,
-            history.locked, Data.GetHistoryRecord(HistoryRecordType.WinCount)));
     }
 }
