@@ -4,19 +4,22 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The start: plays normal stage 1 from a new save as a player would, reporting the kills and the
-/// gate hit where the monster scripts (not part of this code) would, then goes back to the front
-/// page and prints its rows.
+/// The start: from a new save, enters normal stage 1 through the front page's stage buttons and plays
+/// it as a player would, reporting the kills and the gate hit where the monster scripts (not part of
+/// this code) would, then goes back to the front page and prints its rows.
 /// </summary>
 public static class Program {
     public static void Main() {
         PlayerPrefs.DeleteAll();
         Scenes.Register();
-        GameData gdata = GameData.Instance;
-        gdata.nowPlayMode = PlayMode.Normal;
-        gdata.nowStageNumber = 0;
-        EngineHost.LoadScene("game");
+        EngineHost.LoadScene("frontpage");
         EngineHost.Step();
+        var stage1 = GameObject.Find("Stage1").GetComponent<StageSelectUICtrl>();
+        stage1.stageButton.onClick.Invoke();
+        Console.WriteLine("Front page: stage " + stage1.text.text + " selected, play shown: " + stage1.playButton.gameObject.activeSelf);
+        stage1.playButton.onClick.Invoke();
+        EngineHost.Step(2);
+        GameData gdata = GameData.Instance;
 
         InGameMgr mgr = InGameMgr.Instance;
         var rulePage = (ObjectSwitchGroup)Scenes.Get(mgr, "rulePage");

@@ -15,7 +15,7 @@ public static class Scenes {
 
     public static void Register() {
         EngineHost.RegisterScene("game", BuildGame);
-        EngineHost.RegisterScene("frontpage", BuildFrontPage, FillFrontPage);
+        EngineHost.RegisterScene("frontpage", BuildFrontPage);
     }
 
     /// <summary>Sets fields by name, public or private, from pairs of name and value.</summary>
@@ -174,8 +174,16 @@ public static class Scenes {
         Label("Title", pausePage, "ui_pause");
         ShopCtrl shop = Add<ShopCtrl>("Shop", pausePage);
         Set(shop, "messageText", Label("Message", shop.gameObject));
-        ShopAmmoItemUICtrl ammoRow = AmmoRow("pistol", shop.gameObject);
+        foreach (string weapon in FirstColumn("Configs/weapon")) {
+            AmmoRow(weapon, shop.gameObject);
+        }
         EscapeBehaviour pauseEsc = pausePage.AddComponent<EscapeBehaviour>();
+        // However the page opens (the pause button, Escape or leaving the app), its shop page fills
+        // the rows and it takes Escape.
+        pausePage.AddComponent<PageScript>().onShow.AddListener(() => {
+            FillAmmoRows(shop);
+            pauseEsc.Focus();
+        });
         UnityAction resume = () => {
             pausePage.SetActive(false);
             mgr.PauseOrResume(false);
@@ -194,11 +202,15 @@ public static class Scenes {
         SlaughterUICtrl slaughter = Add<SlaughterUICtrl>("Slaughter", ui);
         Text plusScore = Label("Plus", slaughter.gameObject);
         plusScore.gameObject.SetActive(false);
-        Set(slaughter, "titleAnim", Add<Animator>("Title", slaughter.gameObject, false),
-            "numberAnim", Add<Animator>("Number", slaughter.gameObject, false), "numberUI", Runner("NumberUI", slaughter.gameObject),
-            "plusScoreAnim", Add<Animator>("PlusAnim", slaughter.gameObject), "plusScoreUI", plusScore);
+        Animator numberAnim = Add<Animator>("Number", slaughter.gameObject, false), plusScoreAnim = Add<Animator>("PlusAnim", slaughter.gameObject);
+        // The clips' animation events: the number's clip ends by showing "+N", whose move-up clip hides it.
+        numberAnim.AddEvent("slaughternumber", 1f, slaughter, "ShowPlusScore");
+        plusScoreAnim.AddEvent("moveup", 0.8f, slaughter, "HidePlusScore");
+        Set(slaughter, "titleAnim", Add<Animator>("Title", slaughter.gameObject, false), "numberAnim", numberAnim,
+            "numberUI", Runner("NumberUI", slaughter.gameObject), "plusScoreAnim", plusScoreAnim, "plusScoreUI", plusScore);
 
-        RectTransform webCloseBtn = Make("WebViewClose", ui).transform as RectTransform;
+        GameObject webView = Make("WebView", ui, false);
+        RectTransform webCloseBtn = ButtonOf("WebViewClose", webView, mgr.ManualDestroyWebView).transform as RectTransform;
         webCloseBtn.sizeDelta = new Vector2(120, 120);
         RectTransform pauseArea = Make("PauseArea", ui).transform as RectTransform;
         pauseArea.sizeDelta = new Vector2(1080, 1500);
@@ -223,7 +235,7 @@ public static class Scenes {
             "musicSwitch", Add<Toggle>("Music", ui), "summaryUICtrl", summary, "gatePic", gate.AddComponent<SpriteRenderer>(),
             "pausearea", pauseArea, "pauseTriggerObj", pauseTrigger, "autoBuyAmmoMenu", Group("AutoBuy", ui, "On", "Off"),
             "langMenu", Group("Lang", ui, "English", "Chinese", "Japanese"), "bahamutBtn", Make("Bahamut", ui),
-            "uniWebViewObj", Make("WebView", ui, false), "webViewCloseBtn", webCloseBtn.gameObject,
+            "uniWebViewObj", webView, "webViewCloseBtn", webCloseBtn.gameObject,
             "hideInGameStart", new List<GameObject> { Make("StartHint", ui) }, "hideInGameEnd", new List<GameObject> { pauseTrigger },
             "gateRatioValue", gateRatios, "testObjects", new List<GameObject> { Make("DebugKeys", ui) },
             "comicObj", Make("Comic", ui, false), "comicLatchSound", "comiclatch",
@@ -234,13 +246,38 @@ public static class Scenes {
             "bulletflyPrefab", Pooled<BulletFlyBeh>("BulletFly"), "monsterPrefab", Pooled<MonsterCtrl>("Monster"));
         Make("WeaponMgr").AddComponent<WeaponMgr>();
 
-        // The pause page fills its ammo row when it opens, as the shop page of the game does.
         mgr.onPauseButtonClick.AddListener(() => {
-            ammoRow.Initial("pistol", 12, 40, 0, Blank("pistol"), shop, string.Empty, string.Empty, string.Empty);
             pausePage.SetActive(true);
-            pauseEsc.Focus();
             mgr.PauseOrResume(true);
         });
+    }
+
+    /// <summary>Stands in for a page's own script: what it does when it starts and each time it is shown.</summary>
+    sealed class PageScript : MonoBehaviour {
+        public UnityEvent onStart = new UnityEvent();
+        public UnityEvent onShow = new UnityEvent();
+
+        void Start() {
+            onStart.Invoke();
+        }
+
+        void OnEnable() {
+            onShow.Invoke();
+        }
+    }
+
+    /// <summary>
+    /// Fills a shop's ammo rows as the shop pages do: a magazine (or one) a pack, priced the same in
+    /// both shops less the ammo discount, with the localised labels.
+    /// </summary>
+    static void FillAmmoRows(ShopCtrl shop) {
+        LangMgr lang = LangMgr.Instance;
+        int price = Mathf.RoundToInt(40 * (1 - GameData.Instance.AmmoDiscountBonus));
+        foreach (ShopAmmoItemUICtrl row in shop.GetComponentsInChildren<ShopAmmoItemUICtrl>(true)) {
+            WeaponConfig cfg = GlobalConfig.Instance.GetAllWeapon()[row.name];
+            row.Initial(row.name, cfg.LoadedMax > 0 ? cfg.LoadedMax : 1, price, 1000, Blank(row.name), shop,
+                lang.GetText("ui_buy"), lang.GetText("ui_unlock"), lang.GetText("ui_locked"));
+        }
     }
 
     static StarProgressBarCtrl StarBar(GameObject parent) {
@@ -274,6 +311,8 @@ public static class Scenes {
         Label("ShopTitle", ui, "ui_shop");
         ShopCtrl shop = Add<ShopCtrl>("Shop", ui);
         Set(shop, "messageText", Label("Message", shop.gameObject));
+        // The page fills its rows when it starts, after LangMgr has loaded the texts.
+        shop.gameObject.AddComponent<PageScript>().onStart.AddListener(FillFrontPage);
         foreach (string weapon in FirstColumn("Configs/weapon")) {
             AmmoRow(weapon, shop.gameObject);
         }
@@ -283,11 +322,24 @@ public static class Scenes {
             Set(row, "coinIconUI", Add<Image>("Icon", go), "coinNumberUI", Label("Coin", go), "realMoneyUI", Label("Money", go),
                 "bonusObj", Make("Bonus", go), "bonusTextUI", Label("BonusText", go), "buyBtnText", Label("Buy", go, "ui_buy"));
         }
+        // A click on a stage selects it in place of the one selected before; its play button starts it.
+        StageSelectUICtrl selected = null;
         for (int i = 0; i < ScriptableSingleton<GlobalSetting>.Instance.NormalStageCount; i++) {
             StageSelectUICtrl stage = Add<StageSelectUICtrl>("Stage" + (i + 1), ui);
             GameObject go = stage.gameObject;
-            stage.stageButton = Add<Button>("Button", go);
-            stage.playButton = Add<Button>("Play", go);
+            int number = i;
+            stage.stageButton = ButtonOf("Button", go, () => {
+                if (selected != null && selected != stage) {
+                    selected.SetSelected(false);
+                }
+                selected = stage;
+                stage.SetSelected(true);
+            });
+            stage.playButton = ButtonOf("Play", go, () => {
+                GameData.Instance.nowPlayMode = PlayMode.Normal;
+                GameData.Instance.nowStageNumber = number;
+                Application.LoadLevelAsync("game");
+            });
             stage.text = Label("Number", go);
             stage.bg = Add<Image>("Bg", go);
             stage.unlockBg = Blank("stage_unlock");
@@ -310,16 +362,12 @@ public static class Scenes {
     }
 
     /// <summary>
-    /// Fills the front page's rows, as the pages that open them would: ammo rows from the weapon
-    /// table, coin rows from the store's packs with an icon by coin amount, stage buttons from the
-    /// saved stars.
+    /// Fills the front page's rows, as the pages that open them would: ammo rows, coin rows from the
+    /// store's packs with an icon by coin amount, stage buttons from the saved stars.
     /// </summary>
     static void FillFrontPage() {
         ShopCtrl shop = Object.FindObjectOfType<ShopCtrl>();
-        foreach (ShopAmmoItemUICtrl row in shop.GetComponentsInChildren<ShopAmmoItemUICtrl>(true)) {
-            WeaponConfig cfg = GlobalConfig.Instance.GetAllWeapon()[row.name];
-            row.Initial(row.name, cfg.LoadedMax > 0 ? cfg.LoadedMax : 1, 100, 1000, Blank(row.name), shop, string.Empty, string.Empty, string.Empty);
-        }
+        FillAmmoRows(shop);
 
         var icons = new IntegerSpriteData();
         Set(icons, "spriteList", new List<IntegerSprite> {

@@ -39,7 +39,19 @@ public class SpriteRenderer : Component {
 public class Animator : Behaviour {
     readonly Dictionary<string, int> ints = new();
     readonly Dictionary<string, bool> bools = new();
-    public void SetTrigger(string name) => bools[name] = true;
+    readonly Dictionary<string, (float length, Engine.Pending call)> clipEvents = new();
+
+    // A clip's animation event, as a scene declares it: the trigger plays the clip, and at its end
+    // (scaled time) the method is called on the receiver. A new trigger starts the clip over.
+    public void AddEvent(string trigger, float clipLength, MonoBehaviour receiver, string method) =>
+        clipEvents[trigger] = (clipLength, new Engine.Pending { owner = receiver, method = method });
+    public void SetTrigger(string name) {
+        bools[name] = true;
+        if (!clipEvents.TryGetValue(name, out var e)) return;
+        Engine.invokes.Remove(e.call);
+        e.call.at = Time.now + e.length;
+        Engine.invokes.Add(e.call);
+    }
     public void SetInteger(string name, int value) => ints[name] = value;
     public int GetInteger(string name) => ints.TryGetValue(name, out int v) ? v : 0;
     public void SetBool(string name, bool value) => bools[name] = value;

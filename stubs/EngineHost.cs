@@ -10,27 +10,24 @@ using UnityEngine.Events;
 namespace UnityEngine;
 
 public static class EngineHost {
-    sealed class Scene { public Action build, loaded; }
-    static readonly Dictionary<string, Scene> scenes = new();
+    static readonly Dictionary<string, Action> scenes = new();
 
     public static SystemLanguage SystemLanguage { get; set; } = SystemLanguage.English;
     public static int ScreenHeight { get; set; } = 1920;
     public static string PersistentDataPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "persistent");
 
-    public static void RegisterScene(string name, Action build, Action loaded = null) =>
-        scenes[name] = new Scene { build = build, loaded = loaded };
+    public static void RegisterScene(string name, Action build) => scenes[name] = build;
 
     public static void LoadScene(string name) {
-        if (!scenes.TryGetValue(name, out Scene scene)) {
+        if (!scenes.TryGetValue(name, out Action build)) {
             Debug.LogError("Scene '" + name + "' is not registered.");
             return;
         }
         Engine.Destroy(Engine.Live<GameObject>().FindAll(g => g.tr.parentT is null && !g.template && !g.keep));
         Application.loadedLevelName = name;
         Engine.building = true;
-        try { scene.build(); } finally { Engine.building = false; }
+        try { build(); } finally { Engine.building = false; }
         foreach (MonoBehaviour m in Engine.Live<MonoBehaviour>()) Engine.Refresh(m);
-        scene.loaded?.Invoke();
     }
 
     public static void Step(int frames = 1) { while (frames-- > 0) Engine.Frame(); }

@@ -228,11 +228,14 @@ public class GameFlowTests : GameTest {
     public void PauseResume() {
         InGameMgr mgr = Play();
         GameObject page = M<GameObject>("pausePage");
-        Button resume = page.GetComponentsInChildren<Button>(true)[0];
-        mgr.OnPauseButtonClick();
+        Button resume = page.GetComponentsInChildren<Button>(true).Single(b => b.name == "Resume");
+        EngineHost.SendApplicationPause(true);
         Assert.True(page.activeSelf && AdMgr.Instance.BannerShown);
         Assert.Equal(0, Time.timeScale);
         Assert.Equal(new[] { "coin_small", "coin_medium", "coin_large" }, IABManager.Instance.marketItems.Select(i => i.ProductId));
+        Data.GameCoin = 40;
+        page.GetComponentsInChildren<ShopAmmoItemUICtrl>(true)[0].OnBuyBtnClick();
+        Assert.Equal(12, WeaponMgr.Instance.allWeapons["pistol"].remainBullet);
         EngineHost.PressKey(KeyCode.Escape);
         EngineHost.Step();
         Assert.False(page.activeSelf || AdMgr.Instance.BannerShown);
@@ -240,10 +243,6 @@ public class GameFlowTests : GameTest {
 
         EngineHost.PressKey(KeyCode.Escape);
         EngineHost.Step();
-        Assert.True(page.activeSelf);
-        Assert.Equal(0, Time.timeScale);
-        resume.onClick.Invoke();
-        EngineHost.SendApplicationPause(true);
         Assert.True(page.activeSelf);
         Assert.Equal(0, Time.timeScale);
         resume.onClick.Invoke();
@@ -277,14 +276,12 @@ public class GameFlowTests : GameTest {
     [Fact]
     public void WeaponUnlockPage() {
         InGameMgr mgr = Play();
-        Data.GameCoin = 500;
+        Data.GameCoin = 1200;
         int starts = 0;
         mgr.onGameStart.AddListener(() => starts++);
         mgr.OnPauseButtonClick();
         GameObject page = M<GameObject>("pausePage");
-        ShopAmmoItemUICtrl row = page.GetComponentsInChildren<ShopAmmoItemUICtrl>(true)[0];
-        row.Initial("shotgun", 6, 40, 300, null, page.GetComponentsInChildren<ShopCtrl>(true)[0], "", "", "");
-        row.OnBuyUnlockBtnClick();
+        page.GetComponentsInChildren<ShopAmmoItemUICtrl>(true).Single(r => r.Weapon == "shotgun").OnBuyUnlockBtnClick();
         Assert.True(Data.IsWeaponUnlock("shotgun"));
         Assert.Equal(200, Data.GameCoin);
         Assert.True(M<GameObject>("ruleDelayBlock").activeSelf);
@@ -306,16 +303,18 @@ public class GameFlowTests : GameTest {
     [Fact]
     public void WebViewAndUrl() {
         InGameMgr mgr = Play();
-        GameObject view = M<GameObject>("uniWebViewObj");
+        GameObject view = M<GameObject>("uniWebViewObj"), close = M<GameObject>("webViewCloseBtn");
+        Assert.False(close.activeInHierarchy);
         EngineHost.ScreenHeight = 960;
         mgr.OpenWebView("https://example.com/help");
         Assert.False(AdMgr.Instance.BannerShown);
         EngineHost.Step();
         UniWebView web = view.GetComponent<UniWebView>();
-        Assert.True(web.Shown);
+        Assert.True(web.Shown && close.activeInHierarchy);
         Assert.Equal(60, web.insets.top);
-        mgr.ManualDestroyWebView();
-        Assert.False(view.activeSelf);
+        close.GetComponent<Button>().onClick.Invoke();
+        Assert.False(view.activeSelf || close.activeInHierarchy);
+        Assert.Null(view.GetComponent<UniWebView>());
 
         mgr.OpenWebView("not an address");
         Assert.True(view.activeSelf);

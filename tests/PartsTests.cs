@@ -261,7 +261,7 @@ public class PartsTests : GameTest {
 
         EngineHost.Reset();
         Front();
-        Assert.Equal((12, 50, 100), (FrontPage.Instance.allWeapons["pistol"].remainBullet, Data.GameCoin, Data.GetHistoryRecord(HistoryRecordType.CoinSpend)));
+        Assert.Equal((12, 110, 40), (FrontPage.Instance.allWeapons["pistol"].remainBullet, Data.GameCoin, Data.GetHistoryRecord(HistoryRecordType.CoinSpend)));
         Assert.Equal("24", Shown(Find<ShopAmmoItemUICtrl>("pistol")));
     }
 
@@ -281,13 +281,13 @@ public class PartsTests : GameTest {
         pistol.OnBuyBtnClick();
         Assert.Equal(120, w["pistol"].remainBullet);
         pistol.OnBuyBtnClick();
-        Assert.Equal(("Cannot carry more!", 120, 2200), (Msg(shop), w["pistol"].remainBullet, Data.GameCoin));
+        Assert.Equal(("Cannot carry more!", 120, 2260), (Msg(shop), w["pistol"].remainBullet, Data.GameCoin));
 
         Assert.Equal("1000", Get<Text>(grenade, "coinNumberUI").text);
         grenade.OnBuyUnlockBtnClick();
-        Assert.Equal(("Weapon unlocked!", true, true, "100"), (Msg(shop), w["grenade"].unlock, Data.IsWeaponUnlock("grenade"), Get<Text>(grenade, "coinNumberUI").text));
+        Assert.Equal(("Weapon unlocked!", true, true, "40"), (Msg(shop), w["grenade"].unlock, Data.IsWeaponUnlock("grenade"), Get<Text>(grenade, "coinNumberUI").text));
         grenade.OnBuyUnlockBtnClick();
-        Assert.Equal((1200, 1100, 1), (Data.GameCoin, Data.GetHistoryRecord(HistoryRecordType.CoinSpend),
+        Assert.Equal((1260, 1040, 1), (Data.GameCoin, Data.GetHistoryRecord(HistoryRecordType.CoinSpend),
             Data.GetHistoryRecord(HistoryRecordType.WeaponUnlockCount)));
 
         w["grenade"].loadedBullet = 5;
@@ -296,7 +296,7 @@ public class PartsTests : GameTest {
         Assert.Equal("Cannot carry more!", Msg(shop));
         w["grenade"].remainBullet = 4;
         grenade.OnBuyBtnClick();
-        Assert.Equal((6, 4, 1100), (w["grenade"].loadedBullet, w["grenade"].remainBullet, Data.GameCoin));
+        Assert.Equal((6, 4, 1220), (w["grenade"].loadedBullet, w["grenade"].remainBullet, Data.GameCoin));
         Data.Load();
         Assert.True(Data.IsWeaponUnlock("grenade"));
     }
@@ -304,15 +304,16 @@ public class PartsTests : GameTest {
     [Fact]
     public void AmmoRowInGame() {
         InGameMgr mgr = Play();
+        Data.AmmoDiscountBonus = 0.25f;
         mgr.OnPauseButtonClick();
         EngineHost.Step();
         GameObject page = Get<GameObject>(mgr, "pausePage");
         ShopAmmoItemUICtrl row = page.GetComponentsInChildren<ShopAmmoItemUICtrl>(true)[0];
-        Assert.Equal("0", Shown(row));
+        Assert.Equal(("0", "30", "Buy"), (Shown(row), Get<Text>(row, "coinNumberUI").text, Get<Text>(row, "buyBtnText").text));
         Data.GameCoin = 100;
         string saved = PlayerPrefs.GetString("GameSaveData");
         row.OnBuyBtnClick();
-        Assert.Equal((12, 60), (WeaponMgr.Instance.allWeapons["pistol"].remainBullet, Data.GameCoin));
+        Assert.Equal((12, 70), (WeaponMgr.Instance.allWeapons["pistol"].remainBullet, Data.GameCoin));
         EngineHost.Step(40);
         Assert.Equal("12", Shown(row));
         Assert.Equal(saved, PlayerPrefs.GetString("GameSaveData"));
@@ -338,16 +339,20 @@ public class PartsTests : GameTest {
         Animator title = Get<Animator>(popup, "titleAnim"), number = Get<Animator>(popup, "numberAnim");
         Text plus = Get<Text>(popup, "plusScoreUI");
         Text shown = Get<IntegerRunner>(popup, "numberUI").GetComponent<Text>();
-        popup.SetSlaughter(2, 20);
-        Assert.Equal("2", shown.text);
-        popup.SetSlaughter(5, 50);
+        MonsterConfig horse = GlobalConfig.Instance.GetMonster("horse");
+        mgr.MonsterDead(horse, false, false, Vector3.zero);
+        mgr.MonsterDead(horse, false, false, Vector3.zero);
         Assert.True(title.gameObject.activeSelf && number.gameObject.activeSelf && title.GetBool("slaughtertitle"));
+        Assert.Equal("2", shown.text);
+        EngineHost.StepSeconds(0.9f);
+        Assert.False(plus.gameObject.activeSelf);
+        EngineHost.StepSeconds(0.2f);
+        Assert.Equal(("+10", true, false, false), (plus.text, plus.gameObject.activeSelf, title.gameObject.activeSelf, number.gameObject.activeSelf));
+        EngineHost.StepSeconds(0.8f);
+        Assert.False(plus.gameObject.activeSelf);
+        popup.SetSlaughter(5, 50);
         EngineHost.Step(40);
         Assert.Equal("5", shown.text);
-        popup.ShowPlusScore();
-        Assert.Equal(("+50", true, false, false), (plus.text, plus.gameObject.activeSelf, title.gameObject.activeSelf, number.gameObject.activeSelf));
-        popup.HidePlusScore();
-        Assert.False(plus.gameObject.activeSelf);
     }
 
     static string Stars(StageSelectUICtrl s) => "" + (s.star1.IsOn ? 1 : 0) + (s.star2.IsOn ? 1 : 0) + (s.star3.IsOn ? 1 : 0);
@@ -356,24 +361,29 @@ public class PartsTests : GameTest {
     public void StageButton() {
         InitialProxy.Instance.Initial();
         Data.SetStageHistory(PlayMode.Normal, 0, 500, 2, false);
+        Data.SetStageHistory(PlayMode.Normal, 1, 0, 0, false);
         Front();
-        StageSelectUICtrl first = Find<StageSelectUICtrl>("Stage1"), second = Find<StageSelectUICtrl>("Stage2");
+        StageSelectUICtrl first = Find<StageSelectUICtrl>("Stage1"), second = Find<StageSelectUICtrl>("Stage2"), third = Find<StageSelectUICtrl>("Stage3");
         Assert.Equal(("01", true, false, "110"), (first.text.text, first.stageButton.interactable, first.lockObj.activeSelf, Stars(first)));
-        Assert.Equal((false, true, false), (second.stageButton.interactable, second.lockObj.activeSelf, second.star1.gameObject.activeSelf));
+        Assert.Equal((false, true, false), (third.stageButton.interactable, third.lockObj.activeSelf, third.star1.gameObject.activeSelf));
 
         var lit = new List<string>();
         foreach (int star in new[] { 0, 1, 3, 2 }) {
-            second.Initial("02", star, false);
-            lit.Add(Stars(second));
+            third.Initial("03", star, false);
+            lit.Add(Stars(third));
         }
         Assert.Equal(new[] { "000", "100", "111", "110" }, lit);
 
+        first.stageButton.onClick.Invoke();
+        second.stageButton.onClick.Invoke();
         var looks = new List<(bool, bool, string, bool)>();
-        foreach (bool selected in new[] { true, false }) {
-            second.SetSelected(selected);
-            looks.Add((second.playButton.gameObject.activeSelf, second.unselectedObj.activeSelf, second.bg.sprite.name, second.bgAni.GetBool("expansion_light")));
+        foreach (StageSelectUICtrl stage in new[] { first, second }) {
+            looks.Add((stage.playButton.gameObject.activeSelf, stage.unselectedObj.activeSelf, stage.bg.sprite.name, stage.bgAni.GetBool("expansion_light")));
         }
-        Assert.Equal(new[] { (true, false, "stage_selected", true), (false, true, "stage_unlock", false) }, looks);
+        Assert.Equal(new[] { (false, true, "stage_unlock", false), (true, false, "stage_selected", true) }, looks);
+        second.playButton.onClick.Invoke();
+        EngineHost.Step(2);
+        Assert.Equal(("game", PlayMode.Normal, "2"), (Application.loadedLevelName, Data.nowPlayMode, Get<Text>(InGameMgr.Instance, "normalStageText").text));
     }
 
     [Fact]
