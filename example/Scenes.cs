@@ -312,7 +312,7 @@ public static class Scenes {
         ShopCtrl shop = Add<ShopCtrl>("Shop", ui);
         Set(shop, "messageText", Label("Message", shop.gameObject));
         // The page fills its rows when it starts, after LangMgr has loaded the texts.
-        shop.gameObject.AddComponent<PageScript>().onStart.AddListener(FillFrontPage);
+        shop.gameObject.AddComponent<PageScript>().onStart.AddListener(() => FillFrontPage(shop));
         foreach (string weapon in FirstColumn("Configs/weapon")) {
             AmmoRow(weapon, shop.gameObject);
         }
@@ -365,8 +365,7 @@ public static class Scenes {
     /// Fills the front page's rows, as the pages that open them would: ammo rows, coin rows from the
     /// store's packs with an icon by coin amount, stage buttons from the saved stars.
     /// </summary>
-    static void FillFrontPage() {
-        ShopCtrl shop = Object.FindObjectOfType<ShopCtrl>();
+    static void FillFrontPage(ShopCtrl shop) {
         FillAmmoRows(shop);
 
         var icons = new IntegerSpriteData();
