@@ -382,7 +382,7 @@ public static class Scenes {
             VirtualCurrencyPack pack = packs[i];
             int bonus = (int)System.Math.Round((pack.CurrencyAmount / pack.MarketItem.Price / basePerDollar - 1) * 100);
             rows[i].Initial(icons.GetSprite(pack.CurrencyAmount), pack.CurrencyAmount, "$" + pack.MarketItem.Price.ToString(System.Globalization.CultureInfo.InvariantCulture),
-                pack.ItemId, bonus, shop, string.Empty);
+                pack.ItemId, bonus, shop, LangMgr.Instance.GetText("ui_buy"));
         }
 
         GameData gdata = GameData.Instance;

@@ -324,8 +324,8 @@ public class PartsTests : GameTest {
         Play().BackTitle();
         EngineHost.Step(3);
         ShopCoinItemCtrl small = Find<ShopCoinItemCtrl>("coin_small"), large = Find<ShopCoinItemCtrl>("coin_large");
-        Assert.Equal((false, "", true), (Get<GameObject>(small, "bonusObj").activeSelf, Get<Text>(small, "bonusTextUI").text,
-            Get<GameObject>(large, "bonusObj").activeSelf));
+        Assert.Equal((false, "", true, "Buy"), (Get<GameObject>(small, "bonusObj").activeSelf, Get<Text>(small, "bonusTextUI").text,
+            Get<GameObject>(large, "bonusObj").activeSelf, Get<Text>(small, "buyBtnText").text));
         int started = 0;
         IABManager.Instance.OnIABStart.AddListener(() => started++);
         large.OnBuyBtnClick();
