@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using Brivavan;
 
 public class EscapeMgr : MonoSingleton<EscapeMgr> {
     List<EscapeBehaviour> stack = new List<EscapeBehaviour>();
@@ -28,10 +29,7 @@ public class EscapeMgr : MonoSingleton<EscapeMgr> {
 
     public IEnumerator IgnoreEscape(float seconds) {
         acceptEscape = false;
-        float end = Time.realtimeSinceStartup + seconds;
-        while (Time.realtimeSinceStartup < end) {
-            yield return null;
-        }
+        yield return CoroutineUtil.WaitForRealSeconds(seconds);
         acceptEscape = true;
     }
 
