@@ -114,15 +114,20 @@ public static class Scenes {
         return ui;
     }
 
-    static ShopAmmoItemUICtrl AmmoRow(string name, GameObject parent) {
-        ShopAmmoItemUICtrl row = Add<ShopAmmoItemUICtrl>(name, parent);
-        GameObject go = row.gameObject;
-        Set(row, "ammoItemBg", Add<Image>("Bg", go), "lockStatusBgColor", Color.black, "unlockStatusBgColor", Color.white,
-            "ammoItemIcon", Add<Image>("Icon", go), "nowNumberUI", Runner("Now", go), "maxNumberUI", Label("Max", go),
-            "itemNumberUI", Label("Item", go), "coinNumberUI", Label("Coin", go), "buyBtnText", Label("Buy", go, "ui_buy"),
-            "unlockBtnText", Label("Unlock", go, "ui_unlock"), "lockedMsgText", Label("Locked", go, "ui_locked"),
-            "buyAmmoSound", "buy", "buyAmmoErrorSound", "buyerror");
-        return row;
+    /// <summary>A shop with its message line and an ammo row for each weapon.</summary>
+    static ShopCtrl Shop(GameObject parent) {
+        ShopCtrl shop = Add<ShopCtrl>("Shop", parent);
+        Set(shop, "messageText", Label("Message", shop.gameObject));
+        foreach (string weapon in FirstColumn("Configs/weapon")) {
+            ShopAmmoItemUICtrl row = Add<ShopAmmoItemUICtrl>(weapon, shop.gameObject);
+            GameObject go = row.gameObject;
+            Set(row, "ammoItemBg", Add<Image>("Bg", go), "lockStatusBgColor", Color.black, "unlockStatusBgColor", Color.white,
+                "ammoItemIcon", Add<Image>("Icon", go), "nowNumberUI", Runner("Now", go), "maxNumberUI", Label("Max", go),
+                "itemNumberUI", Label("Item", go), "coinNumberUI", Label("Coin", go), "buyBtnText", Label("Buy", go, "ui_buy"),
+                "unlockBtnText", Label("Unlock", go, "ui_unlock"), "lockedMsgText", Label("Locked", go, "ui_locked"),
+                "buyAmmoSound", "buy", "buyAmmoErrorSound", "buyerror");
+        }
+        return shop;
     }
 
     static void BuildGame() {
@@ -172,11 +177,7 @@ public static class Scenes {
 
         GameObject pausePage = Make("PausePage", ui, false);
         Label("Title", pausePage, "ui_pause");
-        ShopCtrl shop = Add<ShopCtrl>("Shop", pausePage);
-        Set(shop, "messageText", Label("Message", shop.gameObject));
-        foreach (string weapon in FirstColumn("Configs/weapon")) {
-            AmmoRow(weapon, shop.gameObject);
-        }
+        ShopCtrl shop = Shop(pausePage);
         EscapeBehaviour pauseEsc = pausePage.AddComponent<EscapeBehaviour>();
         // However the page opens (the pause button, Escape or leaving the app), its shop page fills
         // the rows and it takes Escape.
@@ -309,13 +310,10 @@ public static class Scenes {
         MakeLangMgr();
         GameObject ui = MakeUI();
         Label("ShopTitle", ui, "ui_shop");
-        ShopCtrl shop = Add<ShopCtrl>("Shop", ui);
-        Set(shop, "messageText", Label("Message", shop.gameObject));
+        ShopCtrl shop = Shop(ui);
+        var stages = new List<StageSelectUICtrl>();
         // The page fills its rows when it starts, after LangMgr has loaded the texts.
-        shop.gameObject.AddComponent<PageScript>().onStart.AddListener(() => FillFrontPage(shop));
-        foreach (string weapon in FirstColumn("Configs/weapon")) {
-            AmmoRow(weapon, shop.gameObject);
-        }
+        shop.gameObject.AddComponent<PageScript>().onStart.AddListener(() => FillFrontPage(shop, stages));
         foreach (string pack in FirstColumn("Configs/iab")) {
             ShopCoinItemCtrl row = Add<ShopCoinItemCtrl>(pack, shop.gameObject);
             GameObject go = row.gameObject;
@@ -326,6 +324,7 @@ public static class Scenes {
         StageSelectUICtrl selected = null;
         for (int i = 0; i < ScriptableSingleton<GlobalSetting>.Instance.NormalStageCount; i++) {
             StageSelectUICtrl stage = Add<StageSelectUICtrl>("Stage" + (i + 1), ui);
+            stages.Add(stage);
             GameObject go = stage.gameObject;
             int number = i;
             stage.stageButton = ButtonOf("Button", go, () => {
@@ -365,7 +364,7 @@ public static class Scenes {
     /// Fills the front page's rows, as the pages that open them would: ammo rows, coin rows from the
     /// store's packs with an icon by coin amount, stage buttons from the saved stars.
     /// </summary>
-    static void FillFrontPage(ShopCtrl shop) {
+    static void FillFrontPage(ShopCtrl shop, List<StageSelectUICtrl> stages) {
         FillAmmoRows(shop);
 
         var icons = new IntegerSpriteData();
@@ -386,10 +385,9 @@ public static class Scenes {
         }
 
         GameData gdata = GameData.Instance;
-        foreach (StageSelectUICtrl stage in GameObject.Find("UI").GetComponentsInChildren<StageSelectUICtrl>(true)) {
-            int number = int.Parse(stage.name.Substring(5)) - 1;
+        for (int number = 0; number < stages.Count; number++) {
             StageHistory history = gdata.GetStageHistory(PlayMode.Normal, number);
-            stage.Initial((number + 1).ToString("d2"), history.star, history.locked);
+            stages[number].Initial((number + 1).ToString("d2"), history.star, history.locked);
         }
     }
 }
