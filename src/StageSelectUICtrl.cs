@@ -34,6 +34,7 @@ public class StageSelectUICtrl : MonoBehaviour {
         text.text = textstr;
         playButton.gameObject.SetActive(false);
         unselectedObj.SetActive(true);
+        bgAni.SetBool("expansion_light", false);
 
         stageButton.interactable = !locked;
         lockObj.SetActive(locked);
