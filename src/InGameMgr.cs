@@ -1305,24 +1305,24 @@ public class InGameMgr : MonoSingleton<InGameMgr>
     /// </summary>
     public Spurting GetSpurtingFromPool()
     {
-        Spurting count = spurtingPool.GetToUse<Spurting>(true);
-        count.selfDestroy = false;
-        count.onEndEvent.AddListener(delegate(int id)
+        Spurting obj = spurtingPool.GetToUse<Spurting>(true);
+        obj.selfDestroy = false;
+        obj.onEndEvent.AddListener(delegate(int id)
         {
             DiscardSpurting(id);
         });
-        return count;
+        return obj;
     }
 
     public void DiscardSpurting(int gameObjectId)
     {
-        Spurting count = spurtingPool.GetUsing<Spurting>(gameObjectId);
-        count.sprite.sortingOrder = 0;
-        count.ani.transform.localPosition = new Vector3(0, 0, count.ani.transform.localPosition.z);
-        count.ani.transform.localRotation = Quaternion.identity;
-        count.ani.transform.localScale = Vector3.one;
+        Spurting obj = spurtingPool.GetUsing<Spurting>(gameObjectId);
+        obj.sprite.sortingOrder = 0;
+        obj.ani.transform.localPosition = new Vector3(0, 0, obj.ani.transform.localPosition.z);
+        obj.ani.transform.localRotation = Quaternion.identity;
+        obj.ani.transform.localScale = Vector3.one;
 
-        count.onEndEvent.RemoveAllListeners();
+        obj.onEndEvent.RemoveAllListeners();
         spurtingPool.DiscardByKey(gameObjectId);
     }
 
@@ -1338,8 +1338,8 @@ public class InGameMgr : MonoSingleton<InGameMgr>
 
     public void DiscardCriticalKill(int gameObjectId)
     {
-        CriticalKillUICtrl count = criticalkillPool.GetUsing<CriticalKillUICtrl>(gameObjectId);
-        count.onEndEvent.RemoveAllListeners();
+        CriticalKillUICtrl obj = criticalkillPool.GetUsing<CriticalKillUICtrl>(gameObjectId);
+        obj.onEndEvent.RemoveAllListeners();
         criticalkillPool.DiscardByKey(gameObjectId);
     }
 
@@ -1372,8 +1372,8 @@ public class InGameMgr : MonoSingleton<InGameMgr>
 
     public void DiscardLaser(int gameObjectId)
     {
-        RemoteAttackBehaviour count = laserPool.GetUsing<RemoteAttackBehaviour>(gameObjectId);
-        count.onBehEnd.RemoveAllListeners();
+        RemoteAttackBehaviour obj = laserPool.GetUsing<RemoteAttackBehaviour>(gameObjectId);
+        obj.onBehEnd.RemoveAllListeners();
         laserPool.DiscardByKey(gameObjectId);
     }
 
@@ -1389,15 +1389,14 @@ public class InGameMgr : MonoSingleton<InGameMgr>
 
     public void DiscardBulletFly(int gameObjectId)
     {
-        BulletFlyBeh count = bulletflyPool.GetUsing<BulletFlyBeh>(gameObjectId);
-        count.onBehEnd.RemoveAllListeners();
+        BulletFlyBeh obj = bulletflyPool.GetUsing<BulletFlyBeh>(gameObjectId);
+        obj.onBehEnd.RemoveAllListeners();
         bulletflyPool.DiscardByKey(gameObjectId);
     }
 
     public MonsterCtrl GetMonsterFromPool()
     {
-        MonsterCtrl obj = this.monsterPool.GetToUse<MonsterCtrl>(true);
-        return obj;
+        return this.monsterPool.GetToUse<MonsterCtrl>(true);
     }
 
     public void DiscardMonster(int gameObjectId)
