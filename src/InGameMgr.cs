@@ -582,7 +582,7 @@ public class InGameMgr : MonoSingleton<InGameMgr>
 
     public void CheckRulePageByStage()
     {
-        bool noPageWillShow = false;
+        bool pageWillShow = false;
 
         // Stage rules and tutorials appear only in normal mode on a stage that has never scored.
         // If neither a tutorial nor a rule page is found, the game goes straight to Ready.
@@ -591,7 +591,7 @@ public class InGameMgr : MonoSingleton<InGameMgr>
             string key = (gdata.nowStageNumber + 1).ToString("d2");
             if (this.tutorialCtrl.SetTutorialFlow(key))
             {
-                noPageWillShow = true;
+                pageWillShow = true;
             }
             else
             {
@@ -599,7 +599,7 @@ public class InGameMgr : MonoSingleton<InGameMgr>
                 {
                     if (member.name == key)
                     {
-                        noPageWillShow = true;
+                        pageWillShow = true;
                         rulePage.gameObject.SetActive(true);
                         rulePage.SetOn(member);
                         EscapeBehaviour escBeh = rulePage.GetComponent<EscapeBehaviour>();
@@ -614,7 +614,7 @@ public class InGameMgr : MonoSingleton<InGameMgr>
             }
         }
 
-        if (!noPageWillShow)
+        if (!pageWillShow)
         {
             OnGameReady();
         }
