@@ -925,7 +925,7 @@ public class InGameMgr : MonoSingleton<InGameMgr>
                 if (criticalKillAllNum > 0)
                     cf = (float)criticalKillNum / criticalKillAllNum;
                 GameAnalytics.NewDesignEvent("NormalWinCriticalKill:" + gaStageName, cf);
-                GameAnalytics.NewProgressionEvent(GameAnalyticsSDK.GA_Progression.GAProgressionStatus.GAProgressionStatusComplete, gdata.nowPlayMode.ToString(), "Stage" + (gdata.nowStageNumber + 1).ToString("d2"), finalScore);
+                GameAnalytics.NewProgressionEvent(GameAnalyticsSDK.GA_Progression.GAProgressionStatus.GAProgressionStatusComplete, gdata.nowPlayMode.ToString(), gaStageName, finalScore);
             }
             else
             {
@@ -933,7 +933,7 @@ public class InGameMgr : MonoSingleton<InGameMgr>
                 // has already received the real finalScore.
                 finalScore = 0;
                 GameAnalytics.NewDesignEvent(Common.StringJoin(":", gdata.nowPlayMode.ToString(), "StageLose", gaStageName + "Lose"));
-                GameAnalytics.NewProgressionEvent(GameAnalyticsSDK.GA_Progression.GAProgressionStatus.GAProgressionStatusFail, gdata.nowPlayMode.ToString(), "Stage" + (gdata.nowStageNumber + 1).ToString("d2"), finalScore);
+                GameAnalytics.NewProgressionEvent(GameAnalyticsSDK.GA_Progression.GAProgressionStatus.GAProgressionStatusFail, gdata.nowPlayMode.ToString(), gaStageName, finalScore);
             }
 
             gdata.SetStageHistory(gdata.nowPlayMode, gdata.nowStageNumber, finalScore, starLevel, false);
@@ -948,7 +948,7 @@ public class InGameMgr : MonoSingleton<InGameMgr>
             int ci = Mathf.Clamp(this.monsterMgr.NowWave, 0, gdata.stageCfg.BonusCoinCfg.Count - 1);
             float ratio = gdata.stageCfg.BonusCoinCfg[ci];
             int coinget = CeilToTen(this.earnGameCoin * ratio);
-            this.summaryUICtrl.SetFinalChallengeMode(this.status == Status.Win, this.finalScore, this.criticalKillNum, this.criticalKillAllNum, this.CalcCriticalAccruacy(),
+            this.summaryUICtrl.SetFinalChallengeMode(this.status == Status.Win, this.finalScore, this.criticalKillNum, this.criticalKillAllNum, critPer,
                 (finalScore > history.score),
                 this.playerWaveClearNum, rankupdata, coinget, ratio * 100);
             gdata.GameCoin += coinget;
